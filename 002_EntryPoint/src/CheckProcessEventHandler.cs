@@ -1,0 +1,15 @@
+#region Usings
+using Common.Config;
+using Communication.HTTP;
+using System.Windows.Controls;
+using Utils.Helpers;
+using Utils.JSON;
+using EntryPoint.Resources;
+using Utils.Communication;
+using Utils.Enums;
+#endregion //Usings
+
+namespace EntryPoint
+{
+    public delegate void CheckProcessEventHandler(object sender, CheckProcessEventArgs e);
+}

@@ -1,0 +1,10 @@
+#region Usings
+#endregion //Usings
+
+namespace EntryPoint
+{
+    enum EMenuId
+    {
+        eClose
+    }
+}
