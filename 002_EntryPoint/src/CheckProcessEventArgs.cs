@@ -24,7 +24,7 @@ namespace EntryPoint
             private set;
         }
         public CheckProcessUpdateAvailable(string installerPath)
-            : base(CheckProcessMessageType.Variable
+            : base(CheckProcessMessageType.UpdateSoftware
                 , Resource.CheckProcess_UpdateAvailable_Caption
                 , Resource.CheckProcess_UpdateAvailable_Text)
         {

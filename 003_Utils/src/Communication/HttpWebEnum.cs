@@ -170,6 +170,24 @@ namespace Utils.Communication
         /// </summary>
         [StringValue("application/smil+xml")]
         SMIL,
+
+        /// <summary>
+        /// Plain text
+        /// </summary>
+        [StringValue("text/plain")]
+        TextPlain,
+
+        /// <summary>
+        /// Post data of this protocol: JSON text in base64
+        /// </summary>
+        [StringValue("application/vnd.utils.json+base64")]
+        UtilsJSONString_NoEncryption,
+
+        /// <summary>
+        /// Post data of this protocol: JSON text encrypted with AES, in base64
+        /// </summary>
+        [StringValue("application/vnd.utils.json.aes+base64")]
+        UtilsJSONString_EncryptedAES,
     }
 
     /// <summary>

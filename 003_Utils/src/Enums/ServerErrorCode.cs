@@ -6,7 +6,7 @@ namespace Utils.Enums
     public enum ServerErrorCode
     {
         /// <summary>
-        /// Values run 0 to 5 in order; inserting a member shifts every later code, and both sides
+        /// Values run 0 to 12 in order; inserting a member shifts every later code, and both sides
         /// of the exchange must agree on them.
         /// </summary>
         None,
@@ -18,6 +18,13 @@ namespace Utils.Enums
         /// AesKeyMismatch is pinned at 255 so it stays fixed however many codes are added above it.
         /// </summary>
         ComputerKeyMissing,
+        NotIdentifiedUser,
+        TooManyTentative,
+        NotIdentifiedComputer,
+        BadVersion,
+        BadDllHash,
+        BadArguments,
+        BadComputerKey,
 
         /// <summary>
         /// Make sure that UpdateConfigOperation not reach 255 value
