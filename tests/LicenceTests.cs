@@ -17,7 +17,8 @@ namespace Tests
 {
     /// <summary>
     /// A fresh CheckProcess for each test; subscribed under the class's own lock, so that no event
-    /// of its first check goes by before the test listens.
+    /// of its first check goes by before the test listens. Left undisposed: its HTTP callbacks may
+    /// still run after the events the test waits for.
     /// </summary>
     internal class TestCheckProcess : CheckProcess
     {
@@ -96,13 +97,11 @@ namespace Tests
             CfgManager.ComputerKey = Guid.Empty;
             CfgManager.AesCryptoKey = null;
 
-            using (TestCheckProcess process = TestCheckProcess.Start())
-            {
-                CheckProcessShowMessage message = Assert.IsType<CheckProcessShowMessage>(process.Next());
-                Assert.Equal(CheckProcessMessageType.Error, message.Type);
-                Assert.Equal("Licence expired", message.Caption);
-                Assert.IsType<CheckProcessStopApplication>(process.Next());
-            }
+            TestCheckProcess process = TestCheckProcess.Start();
+            CheckProcessShowMessage message = Assert.IsType<CheckProcessShowMessage>(process.Next());
+            Assert.Equal(CheckProcessMessageType.Error, message.Type);
+            Assert.Equal("Licence expired", message.Caption);
+            Assert.IsType<CheckProcessStopApplication>(process.Next());
 
             // The stand-in answers a licence check Expired only when it came encrypted with the key it gave.
             Assert.NotEqual(Guid.Empty, Guid.Parse(TestSettings.InFile("ComputerKey")));
@@ -116,12 +115,10 @@ namespace Tests
             TestSettings.Unset("LastServerCommunication");
             CfgManager.ComputerKey = Guid.Empty;
 
-            using (TestCheckProcess process = TestCheckProcess.Start())
-            {
-                CheckProcessShowMessage message = Assert.IsType<CheckProcessShowMessage>(process.Next());
-                Assert.Equal("Licence server unavailable", message.Caption);
-                Assert.IsType<CheckProcessSuspendApplication>(process.Next());
-            }
+            TestCheckProcess process = TestCheckProcess.Start();
+            CheckProcessShowMessage message = Assert.IsType<CheckProcessShowMessage>(process.Next());
+            Assert.Equal("Licence server unavailable", message.Caption);
+            Assert.IsType<CheckProcessSuspendApplication>(process.Next());
         }
 
         [Fact]
@@ -131,10 +128,8 @@ namespace Tests
             CfgManager.ComputerKey = Guid.NewGuid();
             CfgManager.AesCryptoKey = CryptographyHelper.Generate_AES_Key_256();
 
-            using (TestCheckProcess process = TestCheckProcess.Start())
-            {
-                Assert.True(SpinWait.SpinUntil(() => CfgManager.AesCryptoKey == null, 20000));
-            }
+            TestCheckProcess process = TestCheckProcess.Start();
+            Assert.True(SpinWait.SpinUntil(() => CfgManager.AesCryptoKey == null, 20000));
             Assert.Null(TestSettings.InFile("AesCryptoKey"));
         }
 
@@ -148,21 +143,17 @@ namespace Tests
             CfgManager.Instance.MergeAppSettings(new DateTime(2026, 1, 1, 0, 0, 0, DateTimeKind.Utc), new System.Collections.Generic.List<UpdateConfig>());
             CfgManager.ComputerKey = Guid.Empty;
             CfgManager.AesCryptoKey = null;
-            using (HttpConnectRequest connect = new HttpConnectRequest())
-                Assert.IsType<ServerConnectPostData>(SendAndWait(connect).PostData);
+            Assert.IsType<ServerConnectPostData>(SendAndWait(new HttpConnectRequest()).PostData);
 
-            using (HttpCheckVersionRequest check = new HttpCheckVersionRequest())
-                Assert.IsType<ServerUpdateConfigPostData>(SendAndWait(check).PostData);
+            Assert.IsType<ServerUpdateConfigPostData>(SendAndWait(new HttpCheckVersionRequest()).PostData);
             Assert.Equal("Server model", TestSettings.InFile("Computer_Model"));
             Assert.Null(TestSettings.InFile("MulticastInterfaceIP"));
             Assert.Equal(new DateTime(2026, 6, 1, 0, 0, 0, DateTimeKind.Utc), CfgManager.LastUpdateConfig);
 
-            using (HttpCheckVersionRequest check = new HttpCheckVersionRequest() { SoftwareVersion = new Version(1, 0, 0, 0) })
-            {
-                ServerUpdateSoftwarePostData update = Assert.IsType<ServerUpdateSoftwarePostData>(SendAndWait(check).PostData);
-                Assert.Equal("http://localhost/Setup.exe", update.InstallerPath);
-                Assert.Empty(update.AppSettings);
-            }
+            HttpCheckVersionRequest older = new HttpCheckVersionRequest() { SoftwareVersion = new Version(1, 0, 0, 0) };
+            ServerUpdateSoftwarePostData update = Assert.IsType<ServerUpdateSoftwarePostData>(SendAndWait(older).PostData);
+            Assert.Equal("http://localhost/Setup.exe", update.InstallerPath);
+            Assert.Empty(update.AppSettings);
         }
     }
 }
