@@ -69,12 +69,13 @@ namespace LicenceServer
             lock (_aesKeys) _aesKeys.TryGetValue(computerKey, out aesKey);
 
             HttpWebContentType contentType = EnumHelper.EnumValue<HttpWebContentType>(context.Request.ContentType);
+            bool encrypted = contentType == HttpWebContentType.UtilsJSONString_EncryptedAES;
             ClientPostDataBase request = null;
             try
             {
                 if (contentType == HttpWebContentType.UtilsJSONString_NoEncryption)
                     request = JsonHelper.Deserialize<ClientPostDataBase>(CommonHelper.GetString(CommonHelper.FromBase64(body)));
-                else if (contentType == HttpWebContentType.UtilsJSONString_EncryptedAES && aesKey != null)
+                else if (encrypted && aesKey != null)
                     request = JsonHelper.Deserialize<ClientPostDataBase>(CryptographyHelper.Decrypt_AES(CommonHelper.FromBase64(body), aesKey));
             }
             catch (Exception)
@@ -83,9 +84,7 @@ namespace LicenceServer
             }
 
             ServerPostDataBase reply;
-            if (contentType == HttpWebContentType.UtilsJSONString_EncryptedAES && aesKey == null)
-                reply = new ServerErrorPostData(ServerErrorCode.BadComputerKey, "Unknown computer key");
-            else if (request is ClientConnectPostData)
+            if (request is ClientConnectPostData)
             {
                 Guid newComputerKey = Guid.NewGuid();
                 byte[] newAesKey = CryptographyHelper.Generate_AES_Key_256();
@@ -93,7 +92,7 @@ namespace LicenceServer
                 reply = new ServerConnectPostData(newComputerKey, newAesKey);
             }
             // A licence or version check is read only when it came encrypted with a known key.
-            else if (request is ClientCheckLicencePostData && contentType != HttpWebContentType.UtilsJSONString_EncryptedAES)
+            else if ((encrypted && aesKey == null) || (request is ClientCheckLicencePostData && !encrypted))
                 reply = new ServerErrorPostData(ServerErrorCode.BadComputerKey, "Unknown computer key");
             else if (request is ClientCheckVersionPostData)
                 reply = CheckVersion((ClientCheckVersionPostData)request);
@@ -103,7 +102,7 @@ namespace LicenceServer
                 reply = new ServerErrorPostData(ServerErrorCode.BadArguments, "Unreadable request");
 
             Console.WriteLine("{0} ({1}) -> {2}", request == null ? "?" : request.GetType().Name, EnumHelper.StringValue(contentType), reply.GetType().Name);
-            Reply(context.Response, reply, contentType == HttpWebContentType.UtilsJSONString_EncryptedAES && aesKey != null ? aesKey : null);
+            Reply(context.Response, reply, encrypted ? aesKey : null);
         }
 
         private ServerPostDataBase CheckVersion(ClientCheckVersionPostData request)

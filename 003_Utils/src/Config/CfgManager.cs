@@ -70,7 +70,7 @@ namespace Common.Config
         public static DateTime LastServerCommunication
         {
             get { return GetDateTime(nameof(LastServerCommunication)); }
-            set { Instance.SetAppSetting(nameof(LastServerCommunication), value.ToString("o", CultureInfo.InvariantCulture)); }
+            set { SetDateTime(nameof(LastServerCommunication), value); }
         }
         public static DateTime LastUpdateConfig { get { return GetDateTime(nameof(LastUpdateConfig)); } }
         public static Version SoftwareVersion { get { return typeof(CfgManager).Assembly.GetName().Version; } }
@@ -127,7 +127,7 @@ namespace Common.Config
             lock (_oSync)
             {
                 MergeAppSettings(_config, appSettings);
-                SetAppSetting(nameof(LastUpdateConfig), configDateTime.ToString("o", CultureInfo.InvariantCulture));
+                SetDateTime(nameof(LastUpdateConfig), configDateTime);
             }
         }
 
@@ -200,6 +200,12 @@ namespace Common.Config
         {
             String lValue = Get(settingName);
             return String.IsNullOrEmpty(lValue) ? DateTime.MinValue : DateTime.Parse(lValue, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind);
+        }
+
+        // Round-trip format, so the date reads back with its kind.
+        private static void SetDateTime(String settingName, DateTime value)
+        {
+            Instance.SetAppSetting(settingName, value.ToString("o", CultureInfo.InvariantCulture));
         }
         #endregion
     }
