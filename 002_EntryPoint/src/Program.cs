@@ -35,8 +35,7 @@ namespace EntryPoint
             Thread input = new Thread(() => { Console.ReadLine(); _stopped.Set(); }) { IsBackground = true };
             input.Start();
             _stopped.WaitOne();
-
-            CheckProcess.Instance.Dispose();
+            // CheckProcess is not disposed: after Stop application its request goes on on its own thread.
         }
 
         #region Events management
