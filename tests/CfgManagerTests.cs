@@ -77,6 +77,15 @@ namespace Tests
             Assert.Equal(Guid.Empty, CfgManager.ComputerKey);
             Assert.Equal(configDateTime, CfgManager.LastUpdateConfig);
         }
+
+        [Fact]
+        public void SettingsDifferingInKeyOrValueAreUnequal()
+        {
+            UpdateConfig setting = new UpdateConfig() { Key = "Computer_Model", Value = "first" };
+            Assert.True(setting == new UpdateConfig() { Key = "Computer_Model", Value = "first" });
+            Assert.False(setting == new UpdateConfig() { Key = "Computer_UUID", Value = "first" });
+            Assert.False(setting == new UpdateConfig() { Key = "Computer_Model", Value = "second" });
+        }
     }
 
     public class CryptographyHelperTests

@@ -3,7 +3,9 @@ using System.Collections.Concurrent;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using Common.Config;
 using Communication.HTTP;
 using EntryPoint;
@@ -61,7 +63,7 @@ namespace Tests
             _server.Dispose();
         }
 
-        private static int FreePort()
+        internal static int FreePort()
         {
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -154,6 +156,72 @@ namespace Tests
             ServerUpdateSoftwarePostData update = Assert.IsType<ServerUpdateSoftwarePostData>(SendAndWait(older).PostData);
             Assert.Equal("http://localhost/Setup.exe", update.InstallerPath);
             Assert.Empty(update.AppSettings);
+        }
+    }
+
+    public class HttpWebClientTests : IDisposable
+    {
+        private enum Texts
+        {
+            [Utils.Attributes.StringValue("")]
+            Empty,
+        }
+
+        private readonly HttpListener _listener = new HttpListener();
+        private readonly string _url = "http://localhost:" + LicenceTests.FreePort() + "/";
+
+        public HttpWebClientTests()
+        {
+            _listener.Prefixes.Add(_url);
+            _listener.Start();
+        }
+
+        public void Dispose()
+        {
+            _listener.Close();
+        }
+
+        /// <summary>
+        /// A GET answered with the body, chunked or with its length; returns the last event of the client.
+        /// </summary>
+        private HttpWebEventArgs Get(string body, bool chunked)
+        {
+            BlockingCollection<HttpWebEventArgs> events = new BlockingCollection<HttpWebEventArgs>();
+            HttpWebClient client = new HttpWebClient() { Url = _url, Method = HttpWebMethod.GET };
+            client.HttpWebEvent += (sender, e) => { if (e is HttpReadResponseStreamEventArgs || (e is HttpGotResponseEventArgs && e.Exception != null)) events.Add(e); };
+            client.SendRequestAsync();
+
+            Task<HttpListenerContext> context = _listener.GetContextAsync();
+            Assert.True(context.Wait(20000), "no request");
+            byte[] data = Encoding.UTF8.GetBytes(body);
+            context.Result.Response.SendChunked = chunked;
+            if (!chunked)
+                context.Result.Response.ContentLength64 = data.Length;
+            context.Result.Response.OutputStream.Write(data, 0, data.Length);
+            context.Result.Response.Close();
+
+            HttpWebEventArgs last;
+            Assert.True(events.TryTake(out last, 20000), "no response");
+            return last;
+        }
+
+        [Fact]
+        public void ChunkedBodyIsReadAndEmptyBodiesReleaseTheirConnection()
+        {
+            HttpReadResponseStreamEventArgs read = Assert.IsType<HttpReadResponseStreamEventArgs>(Get("chunked body", true));
+            Assert.Null(read.Exception);
+            Assert.Equal("chunked body", Encoding.UTF8.GetString(read.ResponseData));
+
+            for (int i = 0; i < 3; i++)
+                Assert.IsType<System.Runtime.Serialization.SerializationException>(Get("", false).Exception.OriginalException);
+        }
+
+        [Fact]
+        public void StringValueOfAnEmptyTextOrOfAValueWithoutMember()
+        {
+            Assert.Equal("", EnumHelper.StringValue(Texts.Empty));
+            Assert.Equal("", EnumHelper.StringValue(Texts.Empty));
+            Assert.Null(EnumHelper.StringValue((HttpWebMethod)99));
         }
     }
 }

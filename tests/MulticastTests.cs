@@ -108,6 +108,14 @@ namespace Tests
         }
 
         [Fact]
+        public void DisposeReleasesThePort()
+        {
+            Open(1, false, false).Dispose();
+            using (UdpClient client = new UdpClient() { ExclusiveAddressUse = true })
+                client.Client.Bind(new IPEndPoint(IPAddress.Any, _port));
+        }
+
+        [Fact]
         public void DatagramOutsideTheProtocolIsDroppedAndTheNextMessageArrives()
         {
             using (UdpMulticastCom com = Open(1, false, false))

@@ -253,7 +253,7 @@ namespace EntryPoint
 
                             #region Check for config update
                             ServerUpdateConfigPostData serverUpdateConfigPostData = httpEventArgs.PostData as ServerUpdateConfigPostData;
-                            if (serverUpdateConfigPostData.AppSettings.Count > 0)
+                            if (serverUpdateConfigPostData != null && serverUpdateConfigPostData.AppSettings != null && serverUpdateConfigPostData.AppSettings.Count > 0)
                             {
                                 RaiseCheckProcessEvent(new CheckProcessRestartApplication());
                             }

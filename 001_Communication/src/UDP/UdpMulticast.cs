@@ -466,9 +466,20 @@ namespace Communication.UDP
 
       if (UdpMulticastClient != null)
       {
-        // Leaves the group on dispose; queued sends are dropped because the send timer is stopped
-        // first.
-        UdpMulticastClient.DropMulticastGroup(IpMulticast);
+        // Leaves the group on dispose, then closes the client, which ends its pending receive;
+        // queued sends are dropped because the send timer is stopped first.
+        try
+        {
+          UdpMulticastClient.DropMulticastGroup(IpMulticast);
+        }
+        catch (Exception ex)
+        {
+          // A group that setup failed to join can't be left; the client is closed all the same.
+          LogException le = (ex is LogException) ? ex as LogException : new LogException(ex);
+
+          Log4NetHelper.LogError(_log, MethodBase.GetCurrentMethod().Name, le);
+        }
+        UdpMulticastClient.Close();
         UdpMulticastClient = null;
       }
     }

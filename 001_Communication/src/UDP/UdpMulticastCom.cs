@@ -65,8 +65,8 @@ namespace Communication.UDP
         }
 
         /// <summary>
-        /// Only the timers and the tables are released here; UdpMulticasts and their handlers are
-        /// left in place.
+        /// Releases the timers, then unsubscribes and disposes each UdpMulticast, so that no
+        /// callback reaches the tables once they are released.
         /// </summary>
         public void Dispose()
         {
@@ -83,6 +83,14 @@ namespace Communication.UDP
                 _flushPayloadTimer.Dispose();
                 _flushPayloadTimer = null;
             }
+
+            foreach (UdpMulticast udpMulticast in UdpMulticasts.Values)
+            {
+                udpMulticast.OnSentEvent -= OnSentEventCallback;
+                udpMulticast.OnReceiveEvent -= OnReceiveEventCallback;
+                udpMulticast.Dispose();
+            }
+            UdpMulticasts.Clear();
 
             if (IpGlobalProperties != null)
             {
@@ -329,15 +337,17 @@ namespace Communication.UDP
         {
             Log4NetHelper.LogDebug(_log, MethodBase.GetCurrentMethod().Name);
 
-            // Only the receive table is locked here; the sent table is read without its lock.
+            // The receive table is locked here, and the sent table while it is read.
             lock (_recvPayload)
             {
                 var payloadObj = PayloadBase.Factory(payload);
+                bool isSent;
+                lock (_sentPayload) { isSent = _sentPayload.ContainsKey(payloadObj.Guid); }
 
                 // A payload is handled only once per Guid until the next flush; its own sent Guids
                 // are also skipped unless MulticastLoopback is set, so with loopback on this node
                 // acknowledges its own messages and counts those acks.
-                if ((CfgManager.MulticastLoopback || !_sentPayload.ContainsKey(payloadObj.Guid)) && !_recvPayload.ContainsKey(payloadObj.Guid))
+                if ((CfgManager.MulticastLoopback || !isSent) && !_recvPayload.ContainsKey(payloadObj.Guid))
                 {
                     Log4NetHelper.LogInfo(_log, string.Format("Message received from {0} on {1} interface", 
                                 remoteEP, ((UdpMulticast)sender).LocalAddress == null ? "default" : (object)((UdpMulticast)sender).LocalAddress));

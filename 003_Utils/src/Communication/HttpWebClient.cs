@@ -209,9 +209,9 @@ namespace Utils.Communication
       try
       {
         _requestState.Response = _requestState.Request.EndGetResponse(asyncResult) as HttpWebResponse;
-        // ContentLength is -1 when the server sends no length. Such a response is not read and,
-        // like an empty body, is recorded as an exception.
-        if (_requestState.Response.ContentLength > 0)
+        // ContentLength is -1 when the server sends no length, as with chunked bodies: such a
+        // response is read to its end. An empty body is closed and recorded as an exception.
+        if (_requestState.Response.ContentLength != 0)
         {
           _requestState.StreamResponse = _requestState.Response.GetResponseStream();
           // Each read asks for up to 1048576 bytes, so BufferResponse must be at least that long
@@ -220,6 +220,7 @@ namespace Utils.Communication
         }
         else
         {
+          _requestState.Response.Close();
           _requestState.Exception = new LogException(new SerializationException("PostData should have a value"));
         }
       }

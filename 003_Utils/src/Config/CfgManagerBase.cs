@@ -136,10 +136,11 @@ namespace Utils.Config
 
                 LogException lEx = e as LogException != null ? e as LogException : new LogException(e);
                 Log4NetHelper.LogError(_log, MethodBase.GetCurrentMethod().Name, lEx);
+                return false;
             }
 
-            // Success is checked by reading the value back, so a failed save or add that threw
-            // returns false; this read-back also writes a debug log.
+            // Success is checked by reading the value back; a failed save or add that threw has
+            // returned false above. This read-back also writes a debug log.
             return value == GetAppSetting(config, settingName);
         }
 
@@ -167,10 +168,11 @@ namespace Utils.Config
 
                 LogException lEx = e as LogException != null ? e as LogException : new LogException(e);
                 Log4NetHelper.LogError(_log, MethodBase.GetCurrentMethod().Name, lEx);
+                return false;
             }
 
-            // Returns true when the key is absent afterwards, whether it was removed now or never
-            // existed.
+            // Returns true when the key is absent afterwards, whether it was removed and saved now
+            // or never existed; a failed save has returned false above.
             return !config.AppSettings.Settings.AllKeys.Contains(settingName);
 
         }

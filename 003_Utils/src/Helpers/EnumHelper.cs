@@ -14,6 +14,7 @@ namespace Utils.Helpers
         private static readonly ILog _log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
         private static Dictionary<Type, Dictionary<System.Enum, StringValueAttribute>> _stringValues = new Dictionary<Type, Dictionary<System.Enum, StringValueAttribute>>();
         private static Dictionary<Type, Dictionary<string, System.Enum>> _enumValues = new Dictionary<Type, Dictionary<string, System.Enum>>();
+        private static readonly object _oSync = new object();
 
         #endregion
 
@@ -33,25 +34,30 @@ namespace Utils.Helpers
             Type enumType = xThis.GetType();
             System.Enum value = (System.Enum)System.Enum.ToObject(enumType, xThis);
 
-            // Check first in our cached results...
-            if (_stringValues.ContainsKey(enumType))
+            // The caches are shared by all threads
+            lock (_oSync)
             {
-                if (_stringValues[enumType].ContainsKey(value))
-                    output = _stringValues[enumType][value].Value;
-            }
-
-            // If not found, search for it in all dictionary (expensive)
-            if (string.IsNullOrWhiteSpace(output))
-            {
-                // Look for our 'StringValueAttribute' in the field's custom attributes
-                FieldInfo fi = enumType.GetField(xThis.ToString());
-                StringValueAttribute[] attrs = fi.GetCustomAttributes(typeof(StringValueAttribute), false) as StringValueAttribute[];
-                if (attrs.Length > 0)
+                // Check first in our cached results...
+                if (_stringValues.ContainsKey(enumType))
                 {
-                    if (!_stringValues.ContainsKey(enumType))
-                        _stringValues[enumType] = new Dictionary<System.Enum, StringValueAttribute>();
-                    _stringValues[enumType].Add(value, attrs[0]);
-                    output = attrs[0].Value;
+                    if (_stringValues[enumType].ContainsKey(value))
+                        output = _stringValues[enumType][value].Value;
+                }
+
+                // If not found, search for it in all dictionary (expensive)
+                if (!_stringValues.ContainsKey(enumType) || !_stringValues[enumType].ContainsKey(value))
+                {
+                    // Look for our 'StringValueAttribute' in the field's custom attributes
+                    FieldInfo fi = enumType.GetField(xThis.ToString());
+                    // A value with no named member, such as combined flags, has no field and no string value
+                    StringValueAttribute[] attrs = fi == null ? new StringValueAttribute[0] : fi.GetCustomAttributes(typeof(StringValueAttribute), false) as StringValueAttribute[];
+                    if (attrs.Length > 0)
+                    {
+                        if (!_stringValues.ContainsKey(enumType))
+                            _stringValues[enumType] = new Dictionary<System.Enum, StringValueAttribute>();
+                        _stringValues[enumType].Add(value, attrs[0]);
+                        output = attrs[0].Value;
+                    }
                 }
             }
 
@@ -72,39 +78,42 @@ namespace Utils.Helpers
 
             bool search = true;
 
-            if (!string.IsNullOrWhiteSpace(xThis))
+            lock (_oSync)
             {
-                // Check first in our cached results...
-                if (_enumValues.ContainsKey(enumType))
+                if (!string.IsNullOrWhiteSpace(xThis))
                 {
-                    if (_enumValues[enumType].ContainsKey(xThis))
+                    // Check first in our cached results...
+                    if (_enumValues.ContainsKey(enumType))
                     {
-                        output = (T)System.Enum.ToObject(enumType, _enumValues[enumType][xThis]);
-                        search = false;
-                    }
-                }
-
-                // If not found, search for it in all dictionary (expensive)
-                if (search)
-                {
-                    // Look for our string value associated with fields in this enum
-                    FieldInfo[] fis = enumType.GetFields();
-
-                    foreach (FieldInfo fi in fis)
-                    {
-                        // Check for our custom attribute
-                        StringValueAttribute[] attrs = fi.GetCustomAttributes(typeof(StringValueAttribute), false) as StringValueAttribute[];
-                        if (attrs.Length > 0)
+                        if (_enumValues[enumType].ContainsKey(xThis))
                         {
-                            // Check if value correspond
-                            if (attrs[0].Value == xThis)
+                            output = (T)System.Enum.ToObject(enumType, _enumValues[enumType][xThis]);
+                            search = false;
+                        }
+                    }
+
+                    // If not found, search for it in all dictionary (expensive)
+                    if (search)
+                    {
+                        // Look for our string value associated with fields in this enum
+                        FieldInfo[] fis = enumType.GetFields();
+
+                        foreach (FieldInfo fi in fis)
+                        {
+                            // Check for our custom attribute
+                            StringValueAttribute[] attrs = fi.GetCustomAttributes(typeof(StringValueAttribute), false) as StringValueAttribute[];
+                            if (attrs.Length > 0)
                             {
-                                // We have a winner!
-                                output = (T)fi.GetValue(null);
-                                if (!_enumValues.ContainsKey(enumType))
-                                    _enumValues[enumType] = new Dictionary<string, System.Enum>();
-                                _enumValues[enumType].Add(attrs[0].Value, System.Enum.ToObject(enumType, output) as System.Enum);
-                                break;
+                                // Check if value correspond
+                                if (attrs[0].Value == xThis)
+                                {
+                                    // We have a winner!
+                                    output = (T)fi.GetValue(null);
+                                    if (!_enumValues.ContainsKey(enumType))
+                                        _enumValues[enumType] = new Dictionary<string, System.Enum>();
+                                    _enumValues[enumType].Add(attrs[0].Value, System.Enum.ToObject(enumType, output) as System.Enum);
+                                    break;
+                                }
                             }
                         }
                     }

@@ -1,5 +1,7 @@
 using log4net;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Serialization;
+using System;
 using System.Reflection;
 using Utils.JSON;
 
@@ -35,7 +37,7 @@ namespace Utils.Helpers
         {
             _log.LogDebug(MethodBase.GetCurrentMethod().Name);
 
-            return Deserialize<T>(xThis, new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.Objects, Formatting = Formatting.Indented });
+            return Deserialize<T>(xThis, new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.Objects, Formatting = Formatting.Indented, SerializationBinder = new PostDataBinder() });
         }
 
         public static T Deserialize<T>(this string xThis, JsonSerializerSettings settings) where T : PostDataBase
@@ -46,5 +48,24 @@ namespace Utils.Helpers
         }
 
         #endregion Methods
+
+        #region Classes
+
+        /// <summary>
+        /// Resolves only the types that post data are made of: those of this assembly, Version and byte[].
+        /// </summary>
+        private class PostDataBinder : DefaultSerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type type = typeof(PostDataBase).Assembly.GetType(typeName) ??
+                    (typeName == typeof(Version).FullName ? typeof(Version) : typeName == typeof(byte[]).FullName ? typeof(byte[]) : null);
+                if (type == null)
+                    throw new JsonSerializationException(string.Format("Type '{0}, {1}' is not post data", typeName, assemblyName));
+                return type;
+            }
+        }
+
+        #endregion Classes
     }
 }

@@ -112,7 +112,7 @@ namespace Utils.Helpers
 
         public static void LogInfo(this ILog log, object message, LogException exception)
         {
-            if (ActiveLog && DebugInfo && !exception.Logged)
+            if (ActiveLog && !exception.Logged)
             {
                 exception.Logged = true;
                 log.Info(message, exception.OriginalException);

@@ -122,7 +122,8 @@ namespace Utils.JSON
         {
             _log.LogDebug(MethodBase.GetCurrentMethod().Name);
 
-            return base.GetHashCode();
+            // Equals here holds any two post data equal, so they all share one hash.
+            return 0;
         }
 
         #endregion

@@ -71,6 +71,7 @@ namespace Utils.JSON
             Log4NetHelper.LogDebug(_log, MethodInfo.GetCurrentMethod().Name);
             ServerUpdateConfigPostData B = obj as ServerUpdateConfigPostData;
             if (B == null) return false;
+            if (ConfigDateTime != B.ConfigDateTime) return false;
 
             //AppSettings
             if (AppSettings != null && B.AppSettings == null) return false;
@@ -101,8 +102,6 @@ namespace Utils.JSON
                 }
             }
 
-            // ConfigDateTime is not compared here, so messages differing only by that date count
-            // as equal.
             return base.Equals(obj);
         }
 

@@ -107,9 +107,9 @@ namespace Utils.JSON
       if (другой == null)
         return false;
 
-      if (Key != null && другой.Key == null)
+      if (Key != другой.Key)
         return false;
-      else if (Value == null && другой.Value != null)
+      else if (Value != другой.Value)
         return false;
       else if (Operation != другой.Operation)
         return false;
@@ -123,7 +123,8 @@ namespace Utils.JSON
     {
       Helpers.Log4NetHelper.LogDebug(_log, MethodBase.GetCurrentMethod().Name);
 
-      return base.GetHashCode();
+      // From the fields that Equals compares, so equal settings hash equally.
+      return (Key == null ? 0 : Key.GetHashCode()) ^ Operation.GetHashCode();
     }
   }
 }
