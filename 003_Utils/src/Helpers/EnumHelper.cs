@@ -34,6 +34,8 @@ namespace Utils.Helpers
             Type enumType = xThis.GetType();
             System.Enum value = (System.Enum)System.Enum.ToObject(enumType, xThis);
 
+            bool search = true;
+
             // The caches are shared by all threads
             lock (_oSync)
             {
@@ -41,11 +43,14 @@ namespace Utils.Helpers
                 if (_stringValues.ContainsKey(enumType))
                 {
                     if (_stringValues[enumType].ContainsKey(value))
+                    {
                         output = _stringValues[enumType][value].Value;
+                        search = false;
+                    }
                 }
 
                 // If not found, search for it in all dictionary (expensive)
-                if (!_stringValues.ContainsKey(enumType) || !_stringValues[enumType].ContainsKey(value))
+                if (search)
                 {
                     // Look for our 'StringValueAttribute' in the field's custom attributes
                     FieldInfo fi = enumType.GetField(xThis.ToString());
