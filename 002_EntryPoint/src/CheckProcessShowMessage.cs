@@ -8,7 +8,7 @@ namespace EntryPoint
     /// </summary>
     public class CheckProcessShowMessage: CheckProcessEventArgs
     {
-		#region [ Свойства ]
+		#region Properties
 
 		private CheckProcessMessageType _type;
 		public CheckProcessMessageType Type

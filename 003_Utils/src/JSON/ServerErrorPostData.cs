@@ -8,7 +8,7 @@ using System.Reflection;
 namespace Utils.JSON
 {
     /// <summary>
-    /// 服务器错误提交内容
+    /// Error reply of the server
     /// </summary>
     [JsonObject("ServerErrorPostData", MemberSerialization = MemberSerialization.OptIn)]
     public class ServerErrorPostData : ServerPostDataBase
@@ -17,7 +17,7 @@ namespace Utils.JSON
 
         private ServerErrorCode code;
         /// <summary>
-        /// 错误码
+        /// Error code
         /// </summary>
         [JsonProperty("SEC", Required = Required.Always)]
         public ServerErrorCode Code
@@ -40,7 +40,7 @@ namespace Utils.JSON
 
         private string message;
         /// <summary>
-        /// 错误消息
+        /// Error message
         /// </summary>
         [JsonProperty("SEM", Required = Required.Always)]
         public string Message
@@ -62,13 +62,13 @@ namespace Utils.JSON
         }
 
         /// <summary>
-        /// 构造函数
+        /// Constructor
         /// </summary>
-        /// <param name="code">错误码</param>
-        /// <param name="message">错误消息</param>
+        /// <param name="code">Error code</param>
+        /// <param name="message">Error message</param>
         public ServerErrorPostData(ServerErrorCode code, string message)
         {
-            //记录调用该方法的方法名
+            // Logs the name of this method
             Log4NetHelper.LogDebug(_log, MethodInfo.GetCurrentMethod().Name);
 
             this.Code = code;
@@ -77,13 +77,13 @@ namespace Utils.JSON
         }
 
         /// <summary>
-        /// 重写的判断与另一对象是否相等方法
+        /// Tells whether another object is equal to this one
         /// </summary>
-        /// <param name="obj">另一对象</param>
-        /// <returns>是否相等</returns>
+        /// <param name="obj">The other object</param>
+        /// <returns>Whether they are equal</returns>
         public override bool Equals(object obj)
         {
-            //记录调用该方法的方法名
+            // Logs the name of this method
             Log4NetHelper.LogDebug(_log, MethodInfo.GetCurrentMethod().Name);
 
             // Null or any type other than this one or a subclass yields null here.
@@ -104,12 +104,12 @@ namespace Utils.JSON
         }
 
         /// <summary>
-        /// 重写的获取哈希数方法
+        /// Hash code of this object
         /// </summary>
-        /// <returns>哈希数</returns>
+        /// <returns>The hash code</returns>
         public override int GetHashCode()
         {
-            //记录调用该方法的方法名
+            // Logs the name of this method
             Log4NetHelper.LogDebug(_log, MethodInfo.GetCurrentMethod().Name);
 
             // Only the base data feeds the hash, so two objects that Equals accepts, and which

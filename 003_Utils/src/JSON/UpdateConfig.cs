@@ -103,17 +103,17 @@ namespace Utils.JSON
     {
       Helpers.Log4NetHelper.LogDebug(_log, MethodBase.GetCurrentMethod().Name);
 
-      UpdateConfig другой = obj as UpdateConfig;
-      if (другой == null)
+      UpdateConfig other = obj as UpdateConfig;
+      if (other == null)
         return false;
 
-      if (Key != другой.Key)
+      if (Key != other.Key)
         return false;
-      else if (Value != другой.Value)
+      else if (Value != other.Value)
         return false;
-      else if (Operation != другой.Operation)
+      else if (Operation != other.Operation)
         return false;
-      else if (File != другой.File)
+      else if (File != other.File)
         return false;
 
       return true;
