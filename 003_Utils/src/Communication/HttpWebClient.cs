@@ -214,9 +214,9 @@ namespace Utils.Communication
         if (_requestState.Response.ContentLength != 0)
         {
           _requestState.StreamResponse = _requestState.Response.GetResponseStream();
-          // Each read asks for up to 1048576 bytes, so BufferResponse must be at least that long
+          // Each read asks for up to BUFFER_SIZE bytes, so BufferResponse must be at least that long
           // or BeginRead throws.
-          _requestState.StreamResponse.BeginRead(_requestState.BufferResponse, 0, 1048576, new AsyncCallback(ReadCallBack), _requestState);
+          _requestState.StreamResponse.BeginRead(_requestState.BufferResponse, 0, RequestState.BUFFER_SIZE, new AsyncCallback(ReadCallBack), _requestState);
         }
         else
         {
@@ -258,7 +258,7 @@ namespace Utils.Communication
 
           // The next read starts before the event is raised, so a listener can run while another
           // read is pending. Listeners must not treat ResponseData as final yet.
-          _requestState.StreamResponse.BeginRead(_requestState.BufferResponse, 0, 1048576, new AsyncCallback(ReadCallBack), _requestState);
+          _requestState.StreamResponse.BeginRead(_requestState.BufferResponse, 0, RequestState.BUFFER_SIZE, new AsyncCallback(ReadCallBack), _requestState);
 
           RaiseHttpWebEvent(new HttpReadingResponseStreamEventArgs(_requestState));
         }

@@ -9,7 +9,7 @@ namespace Utils.JSON
     /// <summary>
     /// Data used to control version
     /// </summary>
-    [JsonObject("CheckVersion", MemberSerialization = MemberSerialization.OptOut)]
+    [JsonObject(JsonObject_ClientCheckVersionPostData, MemberSerialization = MemberSerialization.OptOut)]
     public class ClientCheckVersionPostData : ClientCheckLicencePostData
     {
         ////////////
@@ -30,13 +30,13 @@ namespace Utils.JSON
         //////////////
         // Property //
         //////////////
-        [JsonProperty("SOV", Required = Required.Always)]
+        [JsonProperty(JsonProperty_SoftwareVersion, Required = Required.Always)]
         public Version SoftwareVersion { get { return _softwareVersion; } set { _softwareVersion = value; } }
 
         /// <summary>
         /// Required.Always makes deserialisation fail when "SOV" or "LCU" is absent from the JSON.
         /// </summary>
-        [JsonProperty("LCU", Required = Required.Always)]
+        [JsonProperty(JsonProperty_LastConfigUpdate, Required = Required.Always)]
         public DateTime LastConfigUpdate { get { return _lastConfigUpdate; } set { _lastConfigUpdate = value; } }
 
         ////////////

@@ -9,7 +9,7 @@ namespace Utils.JSON
     /// <summary>
     /// "Connect" is the JSON object name for this message.
     /// </summary>
-    [JsonObject("Connect", MemberSerialization = MemberSerialization.OptOut)]
+    [JsonObject(JsonObject_ClientConnectPostData, MemberSerialization = MemberSerialization.OptOut)]
     public class ClientConnectPostData : ClientPostDataBase
     {
         ////////////
@@ -25,7 +25,7 @@ namespace Utils.JSON
         //////////////
         // Property //
         //////////////
-        [JsonProperty("COK", Required = Required.Default)]
+        [JsonProperty(JsonProperty_ComputerKey, Required = Required.Default)]
         public Guid ComputerKey { get { return _computerKey; } set { _computerKey = value; } }
 
         /// <summary>

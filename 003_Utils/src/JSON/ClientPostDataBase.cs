@@ -10,7 +10,7 @@ namespace Utils.JSON
     /// OptIn means only members marked JsonProperty are written or read. The three-letter names are
     /// the wire keys, so renaming one breaks payloads on the other side.
     /// </summary>
-    [JsonObject("ClientPostDataBase", MemberSerialization = MemberSerialization.OptIn)]
+    [JsonObject(JsonObject_ClientPostDataBase, MemberSerialization = MemberSerialization.OptIn)]
     public abstract class ClientPostDataBase:PostDataBase
     {
         private Guid mLicenceKey;
@@ -26,30 +26,30 @@ namespace Utils.JSON
         /// Required.Always makes Newtonsoft.Json throw when a key is absent or null, on reading and
         /// on writing alike, so every string here must be non-null before serializing.
         /// </summary>
-        [JsonProperty("LIK",Required=Required.Always)]
+        [JsonProperty(JsonProperty_LicenceKey,Required=Required.Always)]
         public Guid LicenceKey {get { return mLicenceKey;} set { mLicenceKey = value; } }
 
-        [JsonProperty("CMA", Required = Required.Always)]
+        [JsonProperty(JsonProperty_ComputerManufacturer, Required = Required.Always)]
         public string ComputerManufacturer { get { return mComputerManufacturer; } set { mComputerManufacturer = value; } }
 
-        [JsonProperty("CMO", Required = Required.Always)]
+        [JsonProperty(JsonProperty_ComputerModel, Required = Required.Always)]
         public string ComputerModel { get { return mComputerModel; } set { mComputerModel = value; } }
         
-        [JsonProperty("CIN", Required = Required.Always)]
+        [JsonProperty(JsonProperty_ComputerIdentifyingNumber, Required = Required.Always)]
         public string ComputerIdentifyingNumber { get { return mComputerIdentifyingNumber; } set { mComputerIdentifyingNumber = value; } }
 
-        [JsonProperty("CUI", Required = Required.Always)]
+        [JsonProperty(JsonProperty_ComputerUUID, Required = Required.Always)]
         public Guid ComputerUUID { get { return mComputerUUID; } set { mComputerUUID = value; } }
 
-        [JsonProperty("MAN", Required = Required.Always)]
+        [JsonProperty(JsonProperty_MachineName, Required = Required.Always)]
         public string MachineName { get { return mMachineName; } set { mMachineName = value; } }
         
-        [JsonProperty("OSV", Required = Required.Always)]
+        [JsonProperty(JsonProperty_OSVersion, Required = Required.Always)]
         public string OSVersion { get { return mOSVersion; } set { mOSVersion = value; } }
 
-        [JsonProperty("UDN", Required = Required.Always)]
+        [JsonProperty(JsonProperty_UserDomainName, Required = Required.Always)]
         public string UserDomainName { get { return mUserDomainName; } set { mUserDomainName = value; } }
-        [JsonProperty("USN", Required = Required.Always)]
+        [JsonProperty(JsonProperty_UserName, Required = Required.Always)]
         public string UserName { get { return mUserName; } set { mUserName = value; } }
 
         public ClientPostDataBase(Guid licenceKey, string computerManufacturer, string computerModel, string computerIdentifyingNumber, Guid computerUUID):base()

@@ -10,7 +10,7 @@ namespace Utils.JSON
     /// Control licence
     /// FROM/TO Client
     /// </summary>
-    [JsonObject("ServerCheckLicencePostData", MemberSerialization = MemberSerialization.OptOut)]
+    [JsonObject(JsonObject_ServerCheckLicencePostData, MemberSerialization = MemberSerialization.OptOut)]
     public class ServerCheckLicencePostData : ServerPostDataBase
     {
         ////////////
@@ -27,7 +27,7 @@ namespace Utils.JSON
         //////////////
         // Property //
         //////////////
-        [JsonProperty("CLS", Required = Required.Always)]
+        [JsonProperty(JsonProperty_CheckLicenceStatus, Required = Required.Always)]
         public CheckLicenceStatus Status { get { return _status; } set { _status = value; } }
 
         ////////////

@@ -10,7 +10,7 @@ namespace Utils.JSON
     /// Information needed for call-back
     /// Client ==> Server
     /// </summary>
-    [JsonObject("ServerConnectPostData", MemberSerialization = MemberSerialization.OptOut)]
+    [JsonObject(JsonObject_ServerConnectPostData, MemberSerialization = MemberSerialization.OptOut)]
     public class ServerConnectPostData : ServerPostDataBase
     {
         ////////////
@@ -30,13 +30,13 @@ namespace Utils.JSON
         //////////////
         // Property //
         //////////////
-        [JsonProperty("COK", Required = Required.Always)]
+        [JsonProperty(JsonProperty_ComputerKey, Required = Required.Always)]
         public Guid ComputerKey { get { return _computerKey; } set { _computerKey = value; } }
 
         /// <summary>
         /// "AEK" must be present, so every connect reply carries a key.
         /// </summary>
-        [JsonProperty("AEK", Required = Required.Always)]
+        [JsonProperty(JsonProperty_AesKey, Required = Required.Always)]
         public byte[] AesCryptoKey { get { return _aesCryptoKey; } set { _aesCryptoKey = value; } }
 
         //////////////

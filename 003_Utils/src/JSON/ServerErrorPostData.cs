@@ -10,7 +10,7 @@ namespace Utils.JSON
     /// <summary>
     /// Error reply of the server
     /// </summary>
-    [JsonObject("ServerErrorPostData", MemberSerialization = MemberSerialization.OptIn)]
+    [JsonObject(JsonObject_ServerErrorPostData, MemberSerialization = MemberSerialization.OptIn)]
     public class ServerErrorPostData : ServerPostDataBase
     {
         private static readonly ILog _log = LogManager.GetLogger(MethodInfo.GetCurrentMethod().DeclaringType);
@@ -19,7 +19,7 @@ namespace Utils.JSON
         /// <summary>
         /// Error code
         /// </summary>
-        [JsonProperty("SEC", Required = Required.Always)]
+        [JsonProperty(JsonProperty_ServerErrorCode, Required = Required.Always)]
         public ServerErrorCode Code
         {
             get
@@ -42,7 +42,7 @@ namespace Utils.JSON
         /// <summary>
         /// Error message
         /// </summary>
-        [JsonProperty("SEM", Required = Required.Always)]
+        [JsonProperty(JsonProperty_ServerErrorMessage, Required = Required.Always)]
         public string Message
         {
             get

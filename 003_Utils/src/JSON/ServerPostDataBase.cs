@@ -8,7 +8,7 @@ namespace Utils.JSON
     /// <summary>
     /// Common root of every server reply; it adds no members, only the type check in Equals.
     /// </summary>
-    [JsonObject("ServerPostDataBase", MemberSerialization = MemberSerialization.OptOut)]
+    [JsonObject(JsonObject_ServerPostDataBase, MemberSerialization = MemberSerialization.OptOut)]
     public abstract class ServerPostDataBase : PostDataBase
     {
         ////////////

@@ -12,7 +12,7 @@ namespace Utils.JSON
     /// Information needed for call-back
     /// Client ==> Server
     /// </summary>
-    [JsonObject("ServerUpdateConfigPostData", MemberSerialization = MemberSerialization.OptOut)]
+    [JsonObject(JsonObject_ServerUpdateConfigPostData, MemberSerialization = MemberSerialization.OptOut)]
     public class ServerUpdateConfigPostData : ServerPostDataBase
     {
         ////////////
@@ -32,13 +32,13 @@ namespace Utils.JSON
         //////////////
         // Property //
         //////////////
-        [JsonProperty("CDT", Required = Required.Always)]
+        [JsonProperty(JsonProperty_ConfigDateTime, Required = Required.Always)]
         public DateTime ConfigDateTime { get { return _configDateTime; } set { _configDateTime = value; } }
 
         /// <summary>
         /// Required.Default lets "STG" be absent or null without a deserialisation error.
         /// </summary>
-        [JsonProperty("STG", Required = Required.Default)]
+        [JsonProperty(JsonProperty_AppSettings, Required = Required.Default)]
         public List<UpdateConfig> AppSettings { get { return _appSettings; } set { _appSettings = value; } }
 
         ////////////

@@ -10,7 +10,7 @@ namespace Utils.JSON
     /// <summary>
     /// Information about the new version of software which must be downloaded.
     /// </summary>
-    [JsonObject("ServerUpdateSoftwarePostData", MemberSerialization = MemberSerialization.OptOut)]
+    [JsonObject(JsonObject_ServerUpdateSoftwarePostData, MemberSerialization = MemberSerialization.OptOut)]
     public class ServerUpdateSoftwarePostData : ServerUpdateConfigPostData
     {
         ////////////
@@ -26,7 +26,7 @@ namespace Utils.JSON
         //////////////
         // Property //
         //////////////
-        [JsonProperty("INP", Required = Required.Always)]
+        [JsonProperty(JsonProperty_InstallerPath, Required = Required.Always)]
         public string InstallerPath { get { return _installerPath; } set { _installerPath = value; } }
 
         ////////////

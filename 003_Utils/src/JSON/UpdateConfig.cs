@@ -10,7 +10,7 @@ namespace Utils.JSON
   /// OptIn: only members marked [JsonProperty] are read or written. The short names UCK, UCV, UCO
   /// and UCF are the JSON keys, so renaming them breaks existing files.
   /// </summary>
-  [JsonObject("UpdateConfig", MemberSerialization = MemberSerialization.OptIn)]
+  [JsonObject(PostDataBase.JsonObject_UpdateConfig, MemberSerialization = MemberSerialization.OptIn)]
   public class UpdateConfig
   {
     private static readonly ILog _log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
@@ -60,7 +60,7 @@ namespace Utils.JSON
     /// <summary>
     /// Required.Always means deserialization throws if this key is missing or null.
     /// </summary>
-    [JsonProperty("UCK", Required = Required.Always)]
+    [JsonProperty(PostDataBase.JsonProperty_UpdateConfig_Key, Required = Required.Always)]
     public string Key
     {
       get { return _key; }
@@ -71,7 +71,7 @@ namespace Utils.JSON
     /// <summary>
     /// Required.AllowNull means this key must be present, but it may hold null.
     /// </summary>
-    [JsonProperty("UCV", Required = Required.AllowNull)]
+    [JsonProperty(PostDataBase.JsonProperty_UpdateConfig_Value, Required = Required.AllowNull)]
     public string Value
     {
       get { return _value; }
@@ -79,7 +79,7 @@ namespace Utils.JSON
     }
 
     private UpdateConfigOperation _operation;
-    [JsonProperty("UCO", Required = Required.Always)]
+    [JsonProperty(PostDataBase.JsonProperty_UpdateConfig_Operation, Required = Required.Always)]
     public UpdateConfigOperation Operation
     {
       get { return _operation; }
@@ -87,7 +87,7 @@ namespace Utils.JSON
     }
 
     private string _file;
-    [JsonProperty("UCF", Required = Required.Always)]
+    [JsonProperty(PostDataBase.JsonProperty_UpdateConfig_File, Required = Required.Always)]
     public string File
     {
       get { return _file; }

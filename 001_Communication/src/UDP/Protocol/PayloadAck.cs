@@ -45,9 +45,9 @@ namespace Communication.UDP.Protocol
 
          base.Decode(data);
 
-         byte[] ack = new byte[data.Length > 21 ? data.Length - 21 : 0];
+         byte[] ack = new byte[data.Length > BaseSize ? data.Length - BaseSize : 0];
          if (ack.Length > 0)
-            Array.Copy(data, 21, ack, 0, ack.Length);
+            Array.Copy(data, BaseSize, ack, 0, ack.Length);
 
          this.AckGuid = ack.Length == 16 ? new Guid(ack) : Guid.Empty;
       }

@@ -51,9 +51,9 @@ namespace Communication.UDP.Protocol
 
          base.Decode(data);
 
-         this.ContentBytes = new byte[data.Length > 21 ? data.Length - 21 : 0];
+         this.ContentBytes = new byte[data.Length > BaseSize ? data.Length - BaseSize : 0];
          if (this.ContentBytes.Length > 0)
-            Array.Copy(data, 21, this.ContentBytes, 0, this.ContentBytes.Length);
+            Array.Copy(data, BaseSize, this.ContentBytes, 0, this.ContentBytes.Length);
       }
       #endregion methods
    }

@@ -40,9 +40,9 @@ namespace Communication.UDP.Protocol
 
          base.Decode(data);
 
-         byte[] ping = new byte[data.Length > 21 ? data.Length - 21 : 0];
+         byte[] ping = new byte[data.Length > BaseSize ? data.Length - BaseSize : 0];
          if (ping.Length > 0)
-            Array.Copy(data, 21, ping, 0, ping.Length);
+            Array.Copy(data, BaseSize, ping, 0, ping.Length);
       }
       #endregion methods
    }
