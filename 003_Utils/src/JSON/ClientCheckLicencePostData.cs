@@ -42,7 +42,7 @@ namespace Utils.JSON
             _log.LogDebug(MethodBase.GetCurrentMethod().Name);
 
             ClientCheckLicencePostData clcpd = obj as ClientCheckLicencePostData;
-            if ((PostDataBase)clcpd == null)
+            if (clcpd == null)
                 return false;
 
             if (ComputerKey != clcpd.ComputerKey)

@@ -113,7 +113,7 @@ namespace Utils.JSON
             _log.LogDebug(MethodBase.GetCurrentMethod().Name);
 
             PostDataBase pdb = obj as PostDataBase;
-            if ((PostDataBase)pdb == null)
+            if (pdb == null)
                 return false;
             return true;
         }
