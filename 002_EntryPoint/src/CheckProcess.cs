@@ -3,7 +3,6 @@ using System;
 using System.Threading;
 using Common.Config;
 using Communication.HTTP;
-using System.Windows.Controls;
 using Utils.Helpers;
 using Utils.JSON;
 using EntryPoint.Resources;

@@ -1,7 +1,6 @@
 #region Usings
 using Common.Config;
 using Communication.HTTP;
-using System.Windows.Controls;
 using Utils.Helpers;
 using Utils.JSON;
 using EntryPoint.Resources;
