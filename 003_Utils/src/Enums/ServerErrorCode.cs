@@ -14,9 +14,6 @@ namespace Utils.Enums
         UnknowLicence,
         UnknowComputer,
         UnknowCommand,
-        /// <summary>
-        /// AesKeyMismatch is pinned at 255 so it stays fixed however many codes are added above it.
-        /// </summary>
         ComputerKeyMissing,
         NotIdentifiedUser,
         TooManyTentative,
@@ -27,6 +24,7 @@ namespace Utils.Enums
         BadComputerKey,
 
         /// <summary>
+        /// AesKeyMismatch is pinned at 255 so it stays fixed however many codes are added above it.
         /// Make sure that UpdateConfigOperation not reach 255 value
         /// </summary>
         AesKeyMismatch = 0xFF,
